@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using InstallationMonitor.Data;
+using InstallationMonitor.Properties;
+using System.Net;
+
+namespace InstallationMonitor.Process
+{
+    /// <summary>
+    /// Fills a Device from the parameters the camera reports.
+    /// </summary>
+    class UpdateDevice
+    {
+        private ServiceMgr myManager;
+
+
+        public UpdateDevice(ServiceMgr theManager)
+        {
+            myManager = theManager;
+        }
+
+        /// <summary>
+        /// Returns false when the device has no address, when its brand is not exactly "AXIS", or
+        /// when the serial number or source count is missing. Otherwise it returns true and stores
+        /// the request status, which may be an error.
+        /// </summary>
+        public Boolean Update(ref Device theDevice, NetworkCredential theCredential)
+        {
+            String address = myManager.Adapter.GetCommunicationAddress(theDevice);
+
+            if (address != null)
+            {
+                Dictionary<String, String> parameters;
+                NetworkCredential myCredential = theCredential;
+                // A null credential means the stored login for this serial number is used.
+                if (myCredential == null)
+                {
+                    myCredential = myManager.CredentialsDB.GetAnyCredentials(theDevice.SerialNumber);
+                }
+                DeviceStatus resp = myManager.ParamCGI.GetParameters(address, theDevice.Port,
+                    myCredential,
+                    "http://{0}:{1}/axis-cgi/admin/param.cgi?action=list" +
+                    "&group=Brand.ProdShortName,Brand.ProdType,Brand.Brand,ImageSource.NbrOfSources,Properties.Image.Rotation,"+
+                    "Properties.Image.Resolution,Properties.ImageSource.DCIris,Properties.System.SerialNumber,Network.UPnP.FriendlyName,"+
+                    "Output,Input,Properties.Firmware.Version,Properties.PTZ.PTZ,ImageSource.I0.DCIris.Enabled", 
+                    out parameters);
+
+                if (resp == DeviceStatus.OK)
+                {
+                    String value;
+                    if (parameters.TryGetValue("Brand.Brand", out value))
+                    {
+                        if (value != "AXIS")
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+
+                    if (parameters.TryGetValue("Properties.System.SerialNumber", out value))
+                    {
+                        // Upper-cased so the serial matches however the camera writes it.
+                        theDevice.SerialNumber = value.ToUpper();
+                    }
+                    else
+                    {
+                        return false;
+                    }
+
+                    if (parameters.TryGetValue("Properties.ImageSource.DCIris", out value))
+                    {
+                        theDevice.HaveDCIris = value.ToLower()=="yes";
+                    }
+
+                    if (parameters.TryGetValue("Properties.Firmware.Version", out value))
+                    {
+                        theDevice.FirmwareVersion = value;
+                    }
+
+                    if (parameters.TryGetValue("Network.UPnP.FriendlyName", out value))
+                    {
+                        theDevice.FriendlyName = value;
+                    }
+
+                    // The group list asks for "Input" and "Output", but here the keys carry a
+                    // "root." prefix.
+                    if (parameters.TryGetValue("root.Input.NbrOfInputs", out value))
+                    {
+                        try
+                        {
+                            theDevice.NbrOfInputs = Int32.Parse(value);
+
+                            if (theDevice.NbrOfInputs > 0)
+                            {
+                                // An input with no Name entry is left null in the array.
+                                theDevice.InputNames = new String[theDevice.NbrOfInputs];
+                                for (int i = 0; i < theDevice.NbrOfInputs; i++)
+                                {
+                                    parameters.TryGetValue(String.Format("root.Input.I{0}.Name", i), out theDevice.InputNames[i]);
+                                }
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            // A bad count sets the count to 0, but a names array already made
+                            // stays as it is.
+                            theDevice.NbrOfInputs = 0;
+                        }
+                    }
+
+                    if (parameters.TryGetValue("root.Output.NbrOfOutputs", out value))
+                    {
+                        try
+                        {
+                            theDevice.NbrOfOutputs = Int32.Parse(value);
+
+                            if (theDevice.NbrOfOutputs > 0)
+                            {
+                                theDevice.OutputNames = new String[theDevice.NbrOfOutputs];
+                                for (int i = 0; i < theDevice.NbrOfOutputs; i++)
+                                {
+                                    parameters.TryGetValue(String.Format("root.Output.O{0}.Name", i), out theDevice.OutputNames[i]);
+                                }
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            theDevice.NbrOfOutputs = 0;
+                        }
+                    }
+
+                    if (parameters.TryGetValue("ImageSource.NbrOfSources", out value))
+                    {
+                        try
+                        {
+                            theDevice.NbrOfSources = Int32.Parse(value);
+                        }
+                        catch (Exception)
+                        {
+                            // A count that cannot be parsed is treated as one source.
+                            theDevice.NbrOfSources = 1;
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+
+                    if (parameters.TryGetValue("Brand.ProdShortName", out value))
+                    {
+                        theDevice.ProdShortName = value;
+                    }
+
+                    if (parameters.TryGetValue("Brand.ProdType", out value))
+                    {
+                        theDevice.ProdType = value;
+                    }
+                    
+                    if (parameters.TryGetValue("Properties.PTZ.PTZ", out value))
+                    {
+                        theDevice.PTZEnabled = value.ToLower() == "yes";
+                    }
+
+                    if (parameters.TryGetValue("Properties.Image.Resolution", out value))
+                    {
+                        theDevice.ResolutionOptions = value.Split(',');
+                    }
+
+                    if (parameters.TryGetValue("Properties.Image.Rotation", out value))
+                    {
+                        theDevice.RotationOptions = value.Split(',');
+                    }
+
+                    if (parameters.TryGetValue("ImageSource.I0.DCIris.Enabled", out value))
+                    {
+                        // This test is case sensitive, unlike the DC iris and PTZ flags above.
+                        theDevice.DCIrisEnabled = value=="yes";
+                    }
+
+                }
+
+                theDevice.DeviceStatus = resp;
+                return true;
+            }
+            return false;
+        }
+    }
+}
