@@ -4,6 +4,16 @@ using System.Net;
 
 namespace InstallationMonitor.Data
 {
+    /// <summary>
+    /// The login stored for one camera.
+    /// </summary>
+    internal class Credentials
+    {
+        public string SerialNumber;
+        public string UserName;
+        public string Password;
+    }
+
     internal class CredentialsDB
     {
         private Dictionary<string, Credentials> myCredentials;

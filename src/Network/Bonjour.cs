@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using InstallationMonitor.Diagnostics;
 
 namespace InstallationMonitor.Network {
   /// <summary>

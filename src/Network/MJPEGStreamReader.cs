@@ -8,6 +8,10 @@ using System.Text;
 
 namespace InstallationMonitor.Network
 {
+    public enum StreamState { Stopped, Reading, Disconnected };
+
+    public delegate void StreamStateChangedHandler(object theSender, StreamState theState);
+
     internal class MJPEGStreamReader
     {
         public event StreamStateChangedHandler StreamStateChanged;

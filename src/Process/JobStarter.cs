@@ -5,7 +5,6 @@ namespace InstallationMonitor.Process
 	
 	using InstallationMonitor.Data;
 	using InstallationMonitor.Network;
-	using InstallationMonitor.CGI;
 
 	/// <summary>
 	/// Queues device commands on the thread pool and reports each result through a delegate.

@@ -48,7 +48,7 @@ namespace InstallationMonitor.Process
                 if (resp == DeviceStatus.OK)
                 {
                     String value;
-                    if (parameters.TryGetValue("Brand.Brand", out value))
+                    if (parameters.TryGetValue("root.Brand.Brand", out value))
                     {
                         if (value != "AXIS")
                         {
@@ -60,7 +60,7 @@ namespace InstallationMonitor.Process
                         return false;
                     }
 
-                    if (parameters.TryGetValue("Properties.System.SerialNumber", out value))
+                    if (parameters.TryGetValue("root.Properties.System.SerialNumber", out value))
                     {
                         // Upper-cased so the serial matches however the camera writes it.
                         theDevice.SerialNumber = value.ToUpper();
@@ -70,23 +70,22 @@ namespace InstallationMonitor.Process
                         return false;
                     }
 
-                    if (parameters.TryGetValue("Properties.ImageSource.DCIris", out value))
+                    if (parameters.TryGetValue("root.Properties.ImageSource.DCIris", out value))
                     {
                         theDevice.HaveDCIris = value.ToLower()=="yes";
                     }
 
-                    if (parameters.TryGetValue("Properties.Firmware.Version", out value))
+                    if (parameters.TryGetValue("root.Properties.Firmware.Version", out value))
                     {
                         theDevice.FirmwareVersion = value;
                     }
 
-                    if (parameters.TryGetValue("Network.UPnP.FriendlyName", out value))
+                    if (parameters.TryGetValue("root.Network.UPnP.FriendlyName", out value))
                     {
                         theDevice.FriendlyName = value;
                     }
 
-                    // The group list asks for "Input" and "Output", but here the keys carry a
-                    // "root." prefix.
+                    // The camera writes every name of the group list with a "root." prefix.
                     if (parameters.TryGetValue("root.Input.NbrOfInputs", out value))
                     {
                         try
@@ -132,7 +131,7 @@ namespace InstallationMonitor.Process
                         }
                     }
 
-                    if (parameters.TryGetValue("ImageSource.NbrOfSources", out value))
+                    if (parameters.TryGetValue("root.ImageSource.NbrOfSources", out value))
                     {
                         try
                         {
@@ -149,32 +148,32 @@ namespace InstallationMonitor.Process
                         return false;
                     }
 
-                    if (parameters.TryGetValue("Brand.ProdShortName", out value))
+                    if (parameters.TryGetValue("root.Brand.ProdShortName", out value))
                     {
                         theDevice.ProdShortName = value;
                     }
 
-                    if (parameters.TryGetValue("Brand.ProdType", out value))
+                    if (parameters.TryGetValue("root.Brand.ProdType", out value))
                     {
                         theDevice.ProdType = value;
                     }
                     
-                    if (parameters.TryGetValue("Properties.PTZ.PTZ", out value))
+                    if (parameters.TryGetValue("root.Properties.PTZ.PTZ", out value))
                     {
                         theDevice.PTZEnabled = value.ToLower() == "yes";
                     }
 
-                    if (parameters.TryGetValue("Properties.Image.Resolution", out value))
+                    if (parameters.TryGetValue("root.Properties.Image.Resolution", out value))
                     {
                         theDevice.ResolutionOptions = value.Split(',');
                     }
 
-                    if (parameters.TryGetValue("Properties.Image.Rotation", out value))
+                    if (parameters.TryGetValue("root.Properties.Image.Rotation", out value))
                     {
                         theDevice.RotationOptions = value.Split(',');
                     }
 
-                    if (parameters.TryGetValue("ImageSource.I0.DCIris.Enabled", out value))
+                    if (parameters.TryGetValue("root.ImageSource.I0.DCIris.Enabled", out value))
                     {
                         // This test is case sensitive, unlike the DC iris and PTZ flags above.
                         theDevice.DCIrisEnabled = value=="yes";

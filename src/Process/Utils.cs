@@ -1,4 +1,3 @@
-using InstallationMonitor.Application;
 using InstallationMonitor.Network;
 using InstallationMonitor.Settings;
 using InstallationMonitor.Data;

@@ -346,7 +346,7 @@ namespace InstallationMonitor.UI
             // 
             this.buttonAdd.Location = new System.Drawing.Point(79, 146);
             this.buttonAdd.Name = "buttonAdd";
-            this.buttonAdd.Size = new System.Drawing.Size(72, 20);
+            this.buttonAdd.Size = new System.Drawing.Size(72, 22);
             this.buttonAdd.TabIndex = 5;
             this.buttonAdd.Text = "Add";
             this.buttonAdd.Click += new System.EventHandler(this.buttonAdd_Click);
@@ -355,7 +355,7 @@ namespace InstallationMonitor.UI
             // 
             this.buttonCancel.Location = new System.Drawing.Point(157, 146);
             this.buttonCancel.Name = "buttonCancel";
-            this.buttonCancel.Size = new System.Drawing.Size(72, 20);
+            this.buttonCancel.Size = new System.Drawing.Size(72, 22);
             this.buttonCancel.TabIndex = 6;
             this.buttonCancel.Text = "Cancel";
             this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);

@@ -110,7 +110,7 @@ namespace InstallationMonitor.UI
             // 
             this.buttonCancel.Location = new System.Drawing.Point(148, 159);
             this.buttonCancel.Name = "buttonCancel";
-            this.buttonCancel.Size = new System.Drawing.Size(72, 20);
+            this.buttonCancel.Size = new System.Drawing.Size(72, 22);
             this.buttonCancel.TabIndex = 13;
             this.buttonCancel.Text = "Cancel";
             this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
@@ -119,7 +119,7 @@ namespace InstallationMonitor.UI
             // 
             this.buttonOK.Location = new System.Drawing.Point(20, 159);
             this.buttonOK.Name = "buttonOK";
-            this.buttonOK.Size = new System.Drawing.Size(72, 20);
+            this.buttonOK.Size = new System.Drawing.Size(72, 22);
             this.buttonOK.TabIndex = 12;
             this.buttonOK.Text = "OK";
             this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);

@@ -8,6 +8,13 @@ using InstallationMonitor.Network;
 namespace InstallationMonitor.UI
 {
     /// <summary>
+    /// Same members and values as StreamState, which CameraControl casts to this type.
+    /// </summary>
+    public enum CameraState { Stopped, Reading, Disconnected };
+
+    public delegate void CameraStateChangedHandler(object theSender, CameraState theState);
+
+    /// <summary>
     /// Paints MJPEG frames straight onto a cached Graphics from a timer callback. It either scales
     /// the frame to fit or shows an unscaled part that can be scrolled by tapping.
     /// </summary>
@@ -241,6 +248,10 @@ namespace InstallationMonitor.UI
             catch (ObjectDisposedException)
             {
             }
+            catch (InvalidOperationException)
+            {
+                // Mono raises this instead once the closed form's window handle is gone.
+            }
         }
 
         private void PaintBitmap(Bitmap theImage)
@@ -324,8 +335,16 @@ namespace InstallationMonitor.UI
                     // Calc where we'll draw it
                     Rectangle aDestRect = new Rectangle(aX, aY, aWidth, aHeight);
 
-                    // Draw the image
-                    myGraphics.DrawImage(theImage, aDestRect, aSourceRect, GraphicsUnit.Pixel);
+                    // Draw the image. Mono's libgdiplus draws nothing for an unscaled JPEG frame
+                    // on a control, so the visible part goes through a 32-bit bitmap first.
+                    using (Bitmap aPart = new Bitmap(aWidth, aHeight))
+                    {
+                        using (Graphics aPartGraphics = Graphics.FromImage(aPart))
+                        {
+                            aPartGraphics.DrawImage(theImage, new Rectangle(0, 0, aWidth, aHeight), aSourceRect, GraphicsUnit.Pixel);
+                        }
+                        myGraphics.DrawImage(aPart, aDestRect, new Rectangle(0, 0, aWidth, aHeight), GraphicsUnit.Pixel);
+                    }
                 }
 
                 // Add the disconnected message if needed
@@ -369,6 +388,12 @@ namespace InstallationMonitor.UI
         {
             // A size change can leave old pixels outside the new image area.
             myClearAll = true;
+            // The cached Graphics keeps the clip of the size it was made at, so it is made again.
+            if (myGraphics != null)
+            {
+                myGraphics.Dispose();
+                myGraphics = CreateGraphics();
+            }
         }
     }
 }

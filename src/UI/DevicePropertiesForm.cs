@@ -94,7 +94,7 @@ namespace InstallationMonitor.UI
             AddLine(Resources.Properties_Status, Utils.StatusToString(theDevice.DeviceStatus));
             // Firmware, model, type, iris, I/O, channel and PTZ rows appear only for approved
             // devices.
-            if (theDevice.DeviceStatus == DEVICE_STATUS.Approved)
+            if (theDevice.DeviceStatus == DeviceStatus.OK)
             {
                 AddLine(Resources.Properties_FirmwareVersion, theDevice.FirmwareVersion);
                 AddLine(Resources.Properties_Model, theDevice.ProdShortName);

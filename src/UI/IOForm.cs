@@ -77,7 +77,7 @@ namespace InstallationMonitor.UI
             this.buttonActivate.Enabled = false;
             this.buttonActivate.Location = new System.Drawing.Point(3, 102);
             this.buttonActivate.Name = "buttonActivate";
-            this.buttonActivate.Size = new System.Drawing.Size(83, 20);
+            this.buttonActivate.Size = new System.Drawing.Size(83, 22);
             this.buttonActivate.TabIndex = 4;
             this.buttonActivate.Text = "Activate";
             this.buttonActivate.Click += new System.EventHandler(this.buttonActivate_Click);
@@ -87,7 +87,7 @@ namespace InstallationMonitor.UI
             this.buttonDeactivate.Enabled = false;
             this.buttonDeactivate.Location = new System.Drawing.Point(92, 102);
             this.buttonDeactivate.Name = "buttonDeactivate";
-            this.buttonDeactivate.Size = new System.Drawing.Size(83, 20);
+            this.buttonDeactivate.Size = new System.Drawing.Size(83, 22);
             this.buttonDeactivate.TabIndex = 5;
             this.buttonDeactivate.Text = "Deactivate";
             this.buttonDeactivate.Click += new System.EventHandler(this.buttonDeactivate_Click);
@@ -130,7 +130,7 @@ namespace InstallationMonitor.UI
             this.buttonRefresh.Enabled = false;
             this.buttonRefresh.Location = new System.Drawing.Point(3, 239);
             this.buttonRefresh.Name = "buttonRefresh";
-            this.buttonRefresh.Size = new System.Drawing.Size(72, 20);
+            this.buttonRefresh.Size = new System.Drawing.Size(72, 22);
             this.buttonRefresh.TabIndex = 8;
             this.buttonRefresh.Text = "Refresh";
             this.buttonRefresh.Click += new System.EventHandler(this.buttonRefresh_Click);

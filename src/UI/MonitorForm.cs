@@ -308,6 +308,18 @@ namespace InstallationMonitor.UI
 			}
 		}
 
+		/// <summary>
+		/// The arrow keys step the PTZ head in MonitorForm_KeyDown, so they don't move the focus.
+		/// </summary>
+		protected override bool ProcessDialogKey(Keys keyData)
+		{
+			if (keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right)
+			{
+				return false;
+			}
+			return base.ProcessDialogKey(keyData);
+		}
+
 		private void menuItemPTZTop_Click(object sender, System.EventArgs e)
 		{
 			EnableMenus(false);

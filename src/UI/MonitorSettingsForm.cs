@@ -159,7 +159,7 @@ namespace InstallationMonitor.UI
             // 
             this.buttonOK.Location = new System.Drawing.Point(19, 210);
             this.buttonOK.Name = "buttonOK";
-            this.buttonOK.Size = new System.Drawing.Size(72, 20);
+            this.buttonOK.Size = new System.Drawing.Size(72, 22);
             this.buttonOK.TabIndex = 11;
             this.buttonOK.Text = "OK";
             this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
@@ -168,7 +168,7 @@ namespace InstallationMonitor.UI
             // 
             this.buttonCancel.Location = new System.Drawing.Point(147, 210);
             this.buttonCancel.Name = "buttonCancel";
-            this.buttonCancel.Size = new System.Drawing.Size(72, 20);
+            this.buttonCancel.Size = new System.Drawing.Size(72, 22);
             this.buttonCancel.TabIndex = 11;
             this.buttonCancel.Text = "Cancel";
             this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
