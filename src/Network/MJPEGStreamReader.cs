@@ -302,6 +302,9 @@ namespace InstallationMonitor.Network
                             break;
                     
                         read = myVideoStream.Read(readBuffer, accumulate, Stream_BufferSize - accumulate);
+                        // The end of the stream is a disconnect; reading on would spin for ever.
+                        if (read == 0)
+                            throw new EndOfStreamException();
 
                         string buffer = Encoding.ASCII.GetString(readBuffer, 0, accumulate + read);
                         start = buffer.IndexOf(Stream_ContentLength);
@@ -338,6 +341,8 @@ namespace InstallationMonitor.Network
                         while (imageLength > 0)
                         {
                             read = myVideoStream.Read(frameBuffer.Buffer, imageStart, imageLength);
+                            if (read == 0)
+                                throw new EndOfStreamException();
                             imageStart += read;
                             imageLength -= read;
                         }
