@@ -274,9 +274,8 @@ namespace InstallationMonitor.Tests
                 theForm =>
                 {
                     Assert.True(((MenuItem)Field(theForm, "menuItemPTZ")).Enabled);
-                    // A real key press: the arrow keys reach KeyDown rather than moving the focus.
-                    theForm.Activate();
-                    SendKeys.SendWait("{UP}");
+                    // A real key press (XTEST): the arrow keys reach KeyDown rather than moving the focus.
+                    System.Diagnostics.Process.Start("xdotool", "key Up").WaitForExit();
                     return true;
                 },
                 theForm => aCamera.Tilt == 10 && MenusEnabled(theForm),
@@ -476,7 +475,7 @@ namespace InstallationMonitor.Tests
             try
             {
                 bool aBackToList = false;
-                List<string> aMessages = Drive(() => { aMain.Show(); WaitUntil(() => aBackToList, 40); },
+                List<string> aMessages = Drive(() => { aMain.Show(); WaitUntil(() => aBackToList, 15); },
                     () => OpenForm<MonitorForm>() != null && ((CameraControl)Field(OpenForm<MonitorForm>(), "cameraControl")).IsRunning,
                     () => { aCamera.Stop(); return true; },
                     () => aBackToList = OpenForm<MonitorForm>() == null);

@@ -147,6 +147,7 @@ namespace InstallationMonitor.Tests
         {
             List<string> aMessages = new List<string>();
             int aStep = 0;
+            bool aTimedOut = false;
             DateTime aLimit = DateTime.Now.AddSeconds(30);
             // Two timers: Mono fires no timer again while its own Tick runs, and a step may be
             // held in a message box that the other timer closes.
@@ -165,6 +166,7 @@ namespace InstallationMonitor.Tests
                         }
                         else if (DateTime.Now > aLimit && aForm.Modal)
                         {
+                            aTimedOut = true;
                             aForm.Close();
                         }
                     }
@@ -181,6 +183,7 @@ namespace InstallationMonitor.Tests
                 aStepper.Start();
                 theShow();
             }
+            Assert.False(aTimedOut, "timed out at step " + aStep);
             Assert.True(aStep == theSteps.Length, "stopped at step " + aStep + "; messages: " + string.Join(" | ", aMessages));
             return aMessages;
         }
