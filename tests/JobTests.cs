@@ -480,7 +480,7 @@ namespace InstallationMonitor.Tests
                     () => { aCamera.Stop(); return true; },
                     () => aBackToList = OpenForm<MonitorForm>() == null);
                 Assert.Empty(aMessages);
-                Assert.Equal(1, ((ListView)Field(aMain, "listViewDevices")).Items.Count);
+                Assert.Single(((ListView)Field(aMain, "listViewDevices")).Items);
             }
             finally
             {

@@ -254,6 +254,33 @@ namespace InstallationMonitor.Tests
         }
 
         [Fact]
+        public void MonitorMode_TakesOnlyTheFirstDeviceThatIsOKAndFits()
+        {
+            MainForm aForm = new MainForm();
+            try
+            {
+                Device aDevice = NewDevice("Pole", "10.0.0.3", "00408C00B009", DeviceStatus.OK);
+                aDevice.NbrOfSources = 1;
+                Assert.False(aForm.TakeMonitorModeDevice(aDevice));
+
+                aForm.Manager.Configuration.StartAsMonitor = true;
+                aDevice.DeviceStatus = DeviceStatus.NotAccessible;
+                Assert.False(aForm.TakeMonitorModeDevice(aDevice));
+                aDevice.DeviceStatus = DeviceStatus.OK;
+                aForm.Manager.Configuration.Channel = "2";
+                Assert.False(aForm.TakeMonitorModeDevice(aDevice));
+                aForm.Manager.Configuration.Channel = "1";
+                Assert.True(aForm.TakeMonitorModeDevice(aDevice));
+                Assert.False(aForm.TakeMonitorModeDevice(aDevice));
+            }
+            finally
+            {
+                aForm.Close();
+                aForm.Dispose();
+            }
+        }
+
+        [Fact]
         public void HelpFile_TellsWhenThePageIsMissing()
         {
             string aMoved = HelpFile.FileName + ".moved";

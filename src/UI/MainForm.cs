@@ -140,25 +140,28 @@ namespace InstallationMonitor.UI
 		}
 
 		/// <summary>
-		/// Every dialog is disposed after use: Mono's finalizer of an undisposed form can fail.
+		/// Shows one of the menu's dialogs with discovery paused. theShow disposes the dialog after
+		/// use: Mono's finalizer of an undisposed form can fail.
 		/// </summary>
-		private void BeginDialog()
+		private void RunDialog(Action theShow)
 		{
 			myDialogIsOpen = true;
 			myManager.DiscoverDevices.Pause();
-		}
-
-		private void EndDialog()
-		{
-			myManager.DiscoverDevices.Resume();
-			myDialogIsOpen = false;
-			RefreshDeviceList();
+			try
+			{
+				theShow();
+			}
+			finally
+			{
+				myManager.DiscoverDevices.Resume();
+				myDialogIsOpen = false;
+				RefreshDeviceList();
+			}
 		}
 
 		private void ShowMonitor(Device theDevice)
 		{
-			BeginDialog();
-			try
+			RunDialog(delegate
 			{
 				// A device that doesn't fit the monitor settings asks for them first; Cancel
 				// opens no monitor.
@@ -178,11 +181,7 @@ namespace InstallationMonitor.UI
 				{
 					aMonitor.ShowDeviceMonitor(myManager, theDevice);
 				}
-			}
-			finally
-			{
-				EndDialog();
-			}
+			});
 		}
 
 		#endregion
@@ -253,18 +252,13 @@ namespace InstallationMonitor.UI
 			Device aDevice = SelectedDevice;
 			if (aDevice != null)
 			{
-				BeginDialog();
-				try
+				RunDialog(delegate
 				{
 					using (MonitorSettingsForm aSettings = new MonitorSettingsForm(myManager.Configuration))
 					{
 						aSettings.ShowSettings(aDevice.ResolutionOptions, aDevice.RotationOptions, aDevice.NbrOfSources);
 					}
-				}
-				finally
-				{
-					EndDialog();
-				}
+				});
 			}
 		}
 
@@ -273,18 +267,13 @@ namespace InstallationMonitor.UI
 			Device aDevice = SelectedDevice;
 			if (aDevice != null)
 			{
-				BeginDialog();
-				try
+				RunDialog(delegate
 				{
 					using (IOForm aForm = new IOForm())
 					{
 						aForm.ShowIOForDevice(myManager, aDevice);
 					}
-				}
-				finally
-				{
-					EndDialog();
-				}
+				});
 			}
 		}
 
@@ -293,35 +282,25 @@ namespace InstallationMonitor.UI
 			Device aDevice = SelectedDevice;
 			if (aDevice != null)
 			{
-				BeginDialog();
-				try
+				RunDialog(delegate
 				{
 					using (DevicePropertiesForm aForm = new DevicePropertiesForm())
 					{
 						aForm.ShowProperties(aDevice);
 					}
-				}
-				finally
-				{
-					EndDialog();
-				}
+				});
 			}
 		}
 
 		private void menuItemAddDevice_Click(object sender, EventArgs e)
 		{
-			BeginDialog();
-			try
+			RunDialog(delegate
 			{
 				using (AddDeviceForm aForm = new AddDeviceForm())
 				{
 					aForm.ShowAddDeviceDialog(myManager);
 				}
-			}
-			finally
-			{
-				EndDialog();
-			}
+			});
 		}
 
 		private void menuItemRefresh_Click(object sender, EventArgs e)
@@ -332,34 +311,24 @@ namespace InstallationMonitor.UI
 
 		private void menuItemSettings_Click(object sender, EventArgs e)
 		{
-			BeginDialog();
-			try
+			RunDialog(delegate
 			{
 				using (ApplicationSettingsForm aForm = new ApplicationSettingsForm())
 				{
 					aForm.ShowSettings(myManager.Configuration);
 				}
-			}
-			finally
-			{
-				EndDialog();
-			}
+			});
 		}
 
 		private void menuItemInformation_Click(object sender, EventArgs e)
 		{
-			BeginDialog();
-			try
+			RunDialog(delegate
 			{
 				using (InformationForm aForm = new InformationForm())
 				{
 					aForm.ShowInformationDialog(myManager);
 				}
-			}
-			finally
-			{
-				EndDialog();
-			}
+			});
 		}
 
 		private void menuItemHelp_Click(object sender, EventArgs e)
