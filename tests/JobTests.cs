@@ -451,9 +451,8 @@ namespace InstallationMonitor.Tests
                     }
                 }
                 WaitUntil(() => File.ReadAllLines(aLog).Length == 3);
-                Assert.Equal(new[] { "main", "monitorwindow", "device" },
-                    File.ReadAllLines(aLog).OrderBy(aLine => aLine.Length).Select(aLine => aLine.Substring(HelpFile.FileName.Length + 1)).ToArray()
-                        .OrderBy(aSection => aSection == "main" ? 0 : aSection == "monitorwindow" ? 1 : 2));
+                Assert.Equal(new[] { HelpFile.FileName + "#device", HelpFile.FileName + "#main", HelpFile.FileName + "#monitorwindow" },
+                    File.ReadAllLines(aLog).OrderBy(aLine => aLine));
                 string aPage = File.ReadAllText(HelpFile.FileName);
                 Assert.All(new[] { "main", "device", "monitorwindow" }, aSection => Assert.Contains("id=\"" + aSection + "\"", aPage));
             }
