@@ -78,6 +78,8 @@ namespace InstallationMonitor.UI
 		internal void RefreshDeviceList()
 		{
 			Device aSelected = SelectedDevice;
+			// Read once: each reading walks every network interface.
+			NetworkState aNetworkState = myManager.Adapter.NetworkState;
 			List<Device> aDevices = myManager.DeviceDB.GetDevices();
 			aDevices.Sort(myComparer);
 
@@ -85,7 +87,7 @@ namespace InstallationMonitor.UI
 			listViewDevices.Items.Clear();
 			foreach (Device aDevice in aDevices)
 			{
-				string anAddress = myManager.Adapter.GetCommunicationAddress(aDevice);
+				string anAddress = Adapter.GetCommunicationAddress(aNetworkState, aDevice);
 				ListViewItem anItem = new ListViewItem(aDevice.FriendlyName);
 				anItem.SubItems.Add((anAddress != null) ? anAddress : Resources.DeviceList_Address_NA);
 				anItem.SubItems.Add(Utils.StatusToString(aDevice.DeviceStatus));
@@ -99,14 +101,14 @@ namespace InstallationMonitor.UI
 			}
 			listViewDevices.EndUpdate();
 
-			string aNetworkState;
-			switch (myManager.Adapter.NetworkState)
+			string aNetworkText;
+			switch (aNetworkState)
 			{
-				case NetworkState.Normal: aNetworkState = Resources.Adapter_Status_Normal; break;
-				case NetworkState.AutoIP: aNetworkState = Resources.Adapter_Status_AutoIP; break;
-				default: aNetworkState = Resources.Adapter_Status_NoNetwork; break;
+				case NetworkState.Normal: aNetworkText = Resources.Adapter_Status_Normal; break;
+				case NetworkState.AutoIP: aNetworkText = Resources.Adapter_Status_AutoIP; break;
+				default: aNetworkText = Resources.Adapter_Status_NoNetwork; break;
 			}
-			labelNetwork.Text = Resources.MainForm_Network + " " + aNetworkState;
+			labelNetwork.Text = Resources.MainForm_Network + " " + aNetworkText;
 
 			UpdateMenuState();
 		}
