@@ -17,6 +17,17 @@ namespace InstallationMonitor.Process {
     }
 
     /// <summary>
+    /// Any state other than Normal or AutoIP is shown as no network.
+    /// </summary>
+    public static string NetworkStateToString(NetworkState theState) {
+      switch (theState) {
+        case NetworkState.Normal: return Resources.Adapter_Status_Normal;
+        case NetworkState.AutoIP: return Resources.Adapter_Status_AutoIP;
+      }
+      return Resources.Adapter_Status_NoNetwork;
+    }
+
+    /// <summary>
     /// "Default" means no requirement for that setting. Any other channel value must parse as an
     /// integer, or int.Parse throws. Resolution and rotation need an exact, case-sensitive string
     /// match. Example: channel "4" against a device with 2 sources returns false.

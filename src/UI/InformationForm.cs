@@ -100,14 +100,7 @@ namespace InstallationMonitor.UI {
         AddItem(Resources.InformationForm_IPAddress, ipAddress);
       }
 
-      string adapterStatus;
-      // Any state other than Normal or AutoIP is shown as no network.
-      switch (theManager.Adapter.NetworkState) {
-        case Network.NetworkState.Normal: adapterStatus = Resources.Adapter_Status_Normal; break;
-        case Network.NetworkState.AutoIP: adapterStatus = Resources.Adapter_Status_AutoIP; break;
-        default: adapterStatus = Resources.Adapter_Status_NoNetwork; break;
-      }
-      AddItem(Resources.InformationForm_NetworkState, adapterStatus);
+      AddItem(Resources.InformationForm_NetworkState, Process.Utils.NetworkStateToString(theManager.Adapter.NetworkState));
 
       Rectangle bounds = Screen.PrimaryScreen.Bounds;
       // The format string receives the width first and the height second.

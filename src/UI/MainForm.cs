@@ -101,14 +101,7 @@ namespace InstallationMonitor.UI
 			}
 			listViewDevices.EndUpdate();
 
-			string aNetworkText;
-			switch (aNetworkState)
-			{
-				case NetworkState.Normal: aNetworkText = Resources.Adapter_Status_Normal; break;
-				case NetworkState.AutoIP: aNetworkText = Resources.Adapter_Status_AutoIP; break;
-				default: aNetworkText = Resources.Adapter_Status_NoNetwork; break;
-			}
-			labelNetwork.Text = Resources.MainForm_Network + " " + aNetworkText;
+			labelNetwork.Text = Resources.MainForm_Network + " " + Utils.NetworkStateToString(aNetworkState);
 
 			UpdateMenuState();
 		}
