@@ -9,7 +9,6 @@ namespace InstallationMonitor.Network
     /// </summary>
     class IoCGI
     {
-        private const string CheckActiveURL = "http://{0}:{1}/axis-cgi/io/{2}.cgi?checkactive=";
         private const string SetOutputURL = "http://{0}:{1}/axis-cgi/io/output.cgi?action={2}";
 
         private ServiceMgr myManager;
@@ -45,7 +44,7 @@ namespace InstallationMonitor.Network
             DeviceStatus aStatus = myManager.ParamCGI.GetParameters(
                 myManager.Adapter.GetCommunicationAddress(theDevice), theDevice.Port,
                 myManager.CredentialsDB.GetAnyCredentials(theDevice.SerialNumber),
-                String.Format(CheckActiveURL, "{0}", "{1}", theKind) + aPorts, out aReply);
+                "http://{0}:{1}/axis-cgi/io/" + theKind + ".cgi?checkactive=" + aPorts, out aReply);
             if (aStatus != DeviceStatus.OK)
             {
                 return null;
