@@ -28,12 +28,6 @@ namespace InstallationMonitor.Tests
                 .ToArray();
         }
 
-        private static void CloseMainForm(MainForm theForm)
-        {
-            theForm.Close();
-            theForm.Dispose();
-        }
-
         [Fact]
         public void Job01_StartOpensTheDeviceListWithTheNetworkLine_AndABoundPortFails()
         {

@@ -275,8 +275,7 @@ namespace InstallationMonitor.Tests
             }
             finally
             {
-                aForm.Close();
-                aForm.Dispose();
+                CloseMainForm(aForm);
             }
         }
 

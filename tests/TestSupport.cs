@@ -215,6 +215,12 @@ namespace InstallationMonitor.Tests
             return aListener;
         }
 
+        internal static void CloseMainForm(UI.MainForm theForm)
+        {
+            theForm.Close();
+            theForm.Dispose();
+        }
+
         internal static T OpenForm<T>() where T : Form
         {
             foreach (Form aForm in Application.OpenForms)
