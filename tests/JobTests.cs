@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using InstallationMonitor.Data;
 using InstallationMonitor.Network;
@@ -205,21 +207,68 @@ namespace InstallationMonitor.Tests
         }
 
         /// <summary>
-        /// Opens the monitor of a camera as the main window does and runs theSteps once video runs.
+        /// Opens the monitor of a camera through the main window's Monitor item and runs theSteps
+        /// once video runs. The monitor's Close ends it with video running; frames still on their
+        /// way are then painted while the main window goes on.
         /// </summary>
-        private List<string> DriveMonitor(ServiceMgr theManager, Device theDevice, params Func<MonitorForm, bool>[] theSteps)
+        private List<string> DriveMonitor(Camera theCamera, params Func<MonitorForm, bool>[] theSteps)
         {
-            using (MonitorForm aForm = new MonitorForm())
+            MainForm aMain = new MainForm();
+            try
             {
-                CameraControl aVideo = (CameraControl)Field(aForm, "cameraControl");
+                aMain.Show();
+                AddDevice(aMain.Manager, theCamera);
+                ((ListView)Field(aMain, "listViewDevices")).Items[0].Selected = true;
                 List<Func<bool>> aSteps = new List<Func<bool>>();
-                aSteps.Add(() => aVideo.IsRunning && ((MenuItem)Field(aForm, "menuItemMonitor")).Enabled);
+                // The test host lets a pool thread die silently of what would end the program, so
+                // the frame loop runs on a timer of the test's that keeps what escapes UpdateFrame.
+                List<Exception> aFaults = new List<Exception>();
+                aSteps.Add(() =>
+                {
+                    if (OpenForm<MonitorForm>() == null)
+                        return false;
+                    CameraControl aVideo = (CameraControl)Field(OpenForm<MonitorForm>(), "cameraControl");
+                    FieldInfo aTimer = typeof(CameraControl).GetField("myFrameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+                    ((System.Threading.Timer)aTimer.GetValue(aVideo)).Dispose();
+                    System.Threading.Timer aRecorder = new System.Threading.Timer(theState =>
+                    {
+                        try
+                        {
+                            Call(aVideo, "UpdateFrame", theState);
+                        }
+                        catch (Exception anException)
+                        {
+                            lock (aFaults) aFaults.Add(anException);
+                        }
+                    }, null, -1, -1);
+                    aTimer.SetValue(aVideo, aRecorder);
+                    aRecorder.Change(0, -1);
+                    return true;
+                });
+                aSteps.Add(() => ((CameraControl)Field(OpenForm<MonitorForm>(), "cameraControl")).IsRunning
+                    && MenusEnabled(OpenForm<MonitorForm>()));
                 foreach (Func<MonitorForm, bool> aStep in theSteps)
                 {
-                    aSteps.Add(() => aStep(aForm));
+                    aSteps.Add(() => aStep(OpenForm<MonitorForm>()));
                 }
-                aSteps.Add(() => { Click(aForm, "menuItemClose_Click"); return true; });
-                return Drive(() => aForm.ShowDeviceMonitor(theManager, theDevice), aSteps.ToArray());
+                aSteps.Add(() =>
+                {
+                    // The window takes a frame's time to go, as on a slow device, so that a frame
+                    // is on its way to the closed monitor.
+                    OpenForm<MonitorForm>().VisibleChanged += delegate { Thread.Sleep(200); };
+                    Click(OpenForm<MonitorForm>(), "menuItemClose_Click");
+                    return true;
+                });
+                List<string> aMessages = Drive(() => Click(aMain, "menuItemMonitor_Click"), aSteps.ToArray());
+                DateTime anEnd = DateTime.Now.AddSeconds(1);
+                WaitUntil(() => DateTime.Now > anEnd);
+                Assert.Null(OpenForm<MonitorForm>());
+                lock (aFaults) Assert.Empty(aFaults);
+                return aMessages;
+            }
+            finally
+            {
+                CloseMainForm(aMain);
             }
         }
 
@@ -232,10 +281,8 @@ namespace InstallationMonitor.Tests
         public void Job08_MonitorShowsVideoWithTheFocusIndicator_ScalesScrollsAndReconnects()
         {
             Camera aCamera = StartCamera("00408C00A009", "Yard", "pass");
-            ServiceMgr aManager = NewManager();
-            Device aDevice = AddDevice(aManager, aCamera);
             int aStartX = 0;
-            List<string> aMessages = DriveMonitor(aManager, aDevice,
+            List<string> aMessages = DriveMonitor(aCamera,
                 theForm => ((FocusIndicatorControl)Field(theForm, "focusIndicatorControl")).CurrentAverageSize > 0,
                 theForm =>
                 {
@@ -262,9 +309,7 @@ namespace InstallationMonitor.Tests
         public void Job09_ArrowKeysStepTheHead_AndThePtzMenuMovesItToAnEdge()
         {
             Camera aCamera = StartCamera("00408C00A00A", "Dome", "pass", "--ptz", "on", "--pan", "-100,100", "--tilt", "-50,50");
-            ServiceMgr aManager = NewManager();
-            Device aDevice = AddDevice(aManager, aCamera);
-            List<string> aMessages = DriveMonitor(aManager, aDevice,
+            List<string> aMessages = DriveMonitor(aCamera,
                 theForm =>
                 {
                     Assert.True(((MenuItem)Field(theForm, "menuItemPTZ")).Enabled);
@@ -286,15 +331,13 @@ namespace InstallationMonitor.Tests
         public void Job10_AutoIrisIsSwitchedOnTheCameraAndInTheDeviceRecord()
         {
             Camera aCamera = StartCamera("00408C00A00B", "Hall", "pass", "--dciris", "on");
-            ServiceMgr aManager = NewManager();
-            Device aDevice = AddDevice(aManager, aCamera);
-            List<string> aMessages = DriveMonitor(aManager, aDevice,
+            List<string> aMessages = DriveMonitor(aCamera,
                 theForm => { Click(theForm, "menuItemIrisDisabled_Click"); return true; },
                 theForm => MenusEnabled(theForm) && ((MenuItem)Field(theForm, "menuItemIrisDisabled")).Checked,
                 theForm =>
                 {
                     Assert.Equal("no", aCamera.GetParameter("ImageSource.I0.DCIris.Enabled"));
-                    Assert.False(aManager.DeviceDB.GetDevices().Single().DCIrisEnabled);
+                    Assert.False(((ServiceMgr)Field(theForm, "myManager")).DeviceDB.GetDevices().Single().DCIrisEnabled);
                     Click(theForm, "menuItemIrisEnabled_Click");
                     return true;
                 },

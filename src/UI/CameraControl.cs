@@ -89,8 +89,10 @@ namespace InstallationMonitor.UI
             myReader.StreamStateChanged += new StreamStateChangedHandler(MJPEGStreamReader_StreamStateChanged);
             myPainter = PaintBitmap;
             // A period of -1 makes this one-shot. Each UpdateFrame re-arms it, so callbacks never
-            // overlap. The first tick fires at once, before Start.
-            myFrameTimer = new System.Threading.Timer(UpdateFrame, null, 0, -1);
+            // overlap. The first tick fires at once, before Start, but only once the field holds
+            // the timer that UpdateFrame re-arms.
+            myFrameTimer = new System.Threading.Timer(UpdateFrame, null, -1, -1);
+            myFrameTimer.Change(0, -1);
             myScaleToFit = true;
             myAllowMagnification = false;
             myXPosition = null;
@@ -263,6 +265,10 @@ namespace InstallationMonitor.UI
                     Invoke(myPainter, new object[] { theImage });
                     return;
                 }
+                // A frame handed to Invoke just before Dispose is painted after it, when the
+                // Graphics is gone.
+                if (myGraphics == null)
+                    return;
 
                 if (myClearAll)
                 {
