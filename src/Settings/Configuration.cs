@@ -121,9 +121,10 @@ namespace InstallationMonitor.Settings
 		/// </summary>
 		public Boolean LoadSettings()
 		{
+			StreamReader myReader = null;
 			try
 			{
-				StreamReader myReader = new StreamReader(GetFileName());
+				myReader = new StreamReader(GetFileName());
 
 				XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationXml));
                 ConfigurationXml mySetting = (ConfigurationXml)serializer.Deserialize(myReader);
@@ -151,6 +152,12 @@ namespace InstallationMonitor.Settings
 			catch (Exception)
 			{
 			}
+			finally
+			{
+				// A file that does not deserialize is closed too, so a later save can write it.
+				if (myReader != null)
+					myReader.Close();
+			}
 
 			return false;
 		}
@@ -160,9 +167,10 @@ namespace InstallationMonitor.Settings
 		/// </summary>
 		public void SaveSettings()
 		{
+			StreamWriter myWriter = null;
 			try
 			{
-				StreamWriter myWriter = new StreamWriter(GetFileName());
+				myWriter = new StreamWriter(GetFileName());
 
 				XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationXml));
 
@@ -188,6 +196,12 @@ namespace InstallationMonitor.Settings
 			}
 			catch (Exception)
 			{
+			}
+			finally
+			{
+				// A failed save releases the file as well.
+				if (myWriter != null)
+					myWriter.Close();
 			}
 		}
     }
