@@ -108,7 +108,13 @@ namespace InstallationMonitor.Tests
 
             List<BonjourEventArgs> anEvents = new List<BonjourEventArgs>();
             Bonjour aBonjour = new Bonjour();
-            aBonjour.DiscoveryUpdate += (theSender, theArgs) => { lock (anEvents) anEvents.Add(theArgs); };
+            // The first event's handler fails; discovery goes on with the next packets.
+            aBonjour.DiscoveryUpdate += (theSender, theArgs) =>
+            {
+                lock (anEvents) anEvents.Add(theArgs);
+                if (theArgs.SerialNumber == "00408C00B001")
+                    throw new InvalidOperationException();
+            };
             aBonjour.Start();
             try
             {
@@ -155,6 +161,17 @@ namespace InstallationMonitor.Tests
             WaitUntil(() => { lock (aStates) return aStates.Count == 2; });
             Assert.Equal(new[] { StreamState.Reading, StreamState.Stopped }, aStates.ToArray());
             Assert.False(aReader.IsRunning);
+
+            // A Stop right after a Start waits for that worker, though its state handler is slow,
+            // so that the next Start reads alone and goes on.
+            aReader.StreamStateChanged += (theSender, theState) => { if (theState == StreamState.Reading) System.Threading.Thread.Sleep(300); };
+            Assert.True(aReader.Start());
+            aReader.Stop();
+            Assert.True(aReader.Start());
+            System.Threading.Thread.Sleep(1000);
+            Assert.True(aReader.IsRunning);
+            WaitUntil(() => aReader.GetAverageFrameSize() > 0);
+            aReader.Stop();
         }
 
         [Fact]
@@ -179,6 +196,21 @@ namespace InstallationMonitor.Tests
                 Assert.False(aManager.UpdateDevice.Update(ref aDevice, null));
                 aFake.Close();
             }
+
+            // A reply with a repeated key fails without keeping its connection: after two of
+            // them a camera on that port is reached.
+            HttpListener aRepeated = StartFakeCamera(18097, aBrand + aBrand);
+            for (int i = 0; i < 2; i++)
+            {
+                Device aDevice = aDeviceAt(18097);
+                Assert.True(aManager.UpdateDevice.Update(ref aDevice, null));
+                Assert.Equal(DeviceStatus.NotAccessible, aDevice.DeviceStatus);
+            }
+            aRepeated.Close();
+            StartCamera("00408C00B00A", "Dock", "pass", "--port", "18097");
+            Device aLater = aDeviceAt(18097);
+            Assert.True(aManager.UpdateDevice.Update(ref aLater, null));
+            Assert.Equal(DeviceStatus.OK, aLater.DeviceStatus);
 
             Device aWrongLogin = aDeviceAt(PortOf(aCamera));
             Assert.True(aManager.UpdateDevice.Update(ref aWrongLogin, new NetworkCredential("root", "wrong")));

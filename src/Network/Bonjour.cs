@@ -72,6 +72,8 @@ namespace InstallationMonitor.Network {
 
     public void Stop() {
       myIsRunning = false;
+      // Wakes the pulse thread, so that it sees the flag and ends.
+      myRequestAnnouncePulse.Set();
       try {
         DropMulticastGroup();
         myUdpClient.Close();
@@ -84,7 +86,10 @@ namespace InstallationMonitor.Network {
     /// Forgets every known camera, so the next responses are all reported again as new.
     /// </summary>
     public void Refresh() {
-      myOldEvents.Clear();
+      // The receive thread reads and fills the same dictionary.
+      lock (myOldEvents) {
+        myOldEvents.Clear();
+      }
       myRequestAnnouncePulse.Set();
     }
 
@@ -117,37 +122,42 @@ namespace InstallationMonitor.Network {
     }
 
     void WorkerThread() {
-      try {
-        // Closing the client in Stop makes Receive throw, which ends this loop through the catch.
-        IPEndPoint recvEP = new IPEndPoint(IPAddress.Any, 0);
-        while (myIsRunning) {
-          byte[] packet = myUdpClient.Receive(ref recvEP);
+      // This worker's own client: after a Stop and a new Start, myUdpClient is another worker's.
+      UdpClient client = myUdpClient;
+      // Closing the client in Stop makes Receive throw, and the loop then ends on the flag. Any
+      // other failure drops only the packet at hand.
+      IPEndPoint recvEP = new IPEndPoint(IPAddress.Any, 0);
+      while (myIsRunning && client == myUdpClient) {
+        try {
+          byte[] packet = client.Receive(ref recvEP);
           BonjourEventArgs e = ParseBonjourPacket(packet);
           if (e != null) {
-            BonjourEventArgs oldEvent = null;
-            // Keyed by serial number. An event is raised only for a new camera or one whose
-            // address or port changed. Repeats are ignored.
-            if (myOldEvents.TryGetValue(e.SerialNumber, out oldEvent)) {
-              if (oldEvent.Compare(e) == false) {
-                myOldEvents.Remove(e.SerialNumber);
-                oldEvent = null;
+            lock (myOldEvents) {
+              BonjourEventArgs oldEvent = null;
+              // Keyed by serial number. An event is raised only for a new camera or one whose
+              // address or port changed. Repeats are ignored.
+              if (myOldEvents.TryGetValue(e.SerialNumber, out oldEvent)) {
+                if (oldEvent.Compare(e) == false) {
+                  myOldEvents.Remove(e.SerialNumber);
+                  oldEvent = null;
+                }
               }
-            }
-            if (oldEvent == null) {
-              myOldEvents.Add(e.SerialNumber, e);
-              if (DiscoveryUpdate != null) {
-                // Raised on this receive thread, not on the UI thread.
-                DiscoveryUpdate(this, e);
+              if (oldEvent == null) {
+                myOldEvents.Add(e.SerialNumber, e);
+                if (DiscoveryUpdate != null) {
+                  // Raised on this receive thread, not on the UI thread.
+                  DiscoveryUpdate(this, e);
+                }
               }
             }
           }
         }
-      }
-      catch (Exception) {
+        catch (Exception) {
+        }
       }
       try {
-        myUdpClient.DropMulticastGroup(BonjourMulticastAddress);
-        myUdpClient.Close();
+        client.DropMulticastGroup(BonjourMulticastAddress);
+        client.Close();
       }
       catch (Exception) {
         // Don't log errors gotten while shutting down.

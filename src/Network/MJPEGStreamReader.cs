@@ -221,6 +221,9 @@ namespace InstallationMonitor.Network
             {
                 if (myIsRunning)
                     return true;
+                // A worker that Stop gave up waiting for still uses the stream fields.
+                if (!myStoppedEvent.WaitOne(Stop_Timeout, false))
+                    return false;
 
                 lock (myFrameSamples)
                 {
@@ -238,6 +241,8 @@ namespace InstallationMonitor.Network
                     myVideoStream = myConnection.GetResponseStream();
 
                     myIsRunning = true;
+                    // Reset before the worker runs, so that a Stop right after this Start waits for it.
+                    myStoppedEvent.Reset();
 
                     Thread workerThread = new Thread(new ThreadStart(ThreadWorker));
                     workerThread.IsBackground = true;
@@ -282,7 +287,6 @@ namespace InstallationMonitor.Network
             if (StreamStateChanged != null)
                 StreamStateChanged(this, StreamState.Reading);
 
-            myStoppedEvent.Reset();
             StreamState finalReason = StreamState.Stopped;
 
             byte[] readBuffer = new byte[Stream_BufferSize];
@@ -492,7 +496,11 @@ namespace InstallationMonitor.Network
                 try
                 {
                     MemoryStream bufferStream = new MemoryStream(theBuffer.Buffer, 0, theBuffer.Size, false);
-                    currentFrame = new Bitmap(bufferStream);
+                    // A bitmap may read its stream for as long as it lives, and the worker fills
+                    // this buffer again, so the caller gets a copy with pixels of its own.
+                    Bitmap decodedFrame = new Bitmap(bufferStream);
+                    currentFrame = new Bitmap(decodedFrame);
+                    decodedFrame.Dispose();
                     bufferStream.Close();
                     success = true;
                 }

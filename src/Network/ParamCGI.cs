@@ -26,6 +26,7 @@ namespace InstallationMonitor.Network
                             NetworkCredential theCredentials, String theURL, out Dictionary<String, String> theParameters)
         {
             theParameters = null;
+            WebResponse resp = null;
 
             try
             {
@@ -35,7 +36,7 @@ namespace InstallationMonitor.Network
                 req.Timeout = 12000; // 12 seconds
                 req.Credentials = theCredentials;
                 req.PreAuthenticate = true;
-                WebResponse resp = req.GetResponse();
+                resp = req.GetResponse();
 
                 StreamReader myReader = new StreamReader(resp.GetResponseStream());
 
@@ -72,6 +73,8 @@ namespace InstallationMonitor.Network
             }
             catch (System.Net.WebException webe)
             {
+                // An error reply is closed in finally as well.
+                resp = webe.Response;
                 // Only an HTTP 401 is told apart as a login problem; every other failure, timeouts
                 // included, falls through to NotAccessible.
                 if (webe.Status == WebExceptionStatus.ProtocolError && ((HttpWebResponse)webe.Response).StatusCode == HttpStatusCode.Unauthorized)
@@ -81,6 +84,12 @@ namespace InstallationMonitor.Network
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // A reply left unread still holds one of the few connections to the camera.
+                if (resp != null)
+                    resp.Close();
             }
 
             return DeviceStatus.NotAccessible;
@@ -94,6 +103,7 @@ namespace InstallationMonitor.Network
                     String theSerialNumber, String theURL, String theValue, out bool theResult)
         {
             theResult = false;
+            WebResponse resp = null;
 
             try
             {
@@ -105,7 +115,7 @@ namespace InstallationMonitor.Network
                 // caller argument.
                 req.Credentials = myManager.CredentialsDB.GetAnyCredentials(theSerialNumber);
                 req.PreAuthenticate = true;
-                WebResponse resp = req.GetResponse();
+                resp = req.GetResponse();
 
                 StreamReader myReader = new StreamReader(resp.GetResponseStream());
 
@@ -122,6 +132,7 @@ namespace InstallationMonitor.Network
             }
             catch (System.Net.WebException webe)
             {
+                resp = webe.Response;
                 if (webe.Status == WebExceptionStatus.ProtocolError && ((HttpWebResponse)webe.Response).StatusCode == HttpStatusCode.Unauthorized)
                 {
                     return DeviceStatus.CredentialsMissmatch;
@@ -129,6 +140,12 @@ namespace InstallationMonitor.Network
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // A reply left unread still holds one of the few connections to the camera.
+                if (resp != null)
+                    resp.Close();
             }
 
             return DeviceStatus.NotAccessible;
