@@ -71,10 +71,17 @@ namespace InstallationMonitor.Tests
                     "Entrance|127.0.0.1|" + Resources.DeviceList_Status_OK + "|00408C00A001",
                     "NETCAM|127.0.0.1|" + Resources.DeviceList_Status_InvalidCredentials + "|00408C00A002" }, Rows(aList));
 
+                // A subscriber that fails ends only the update at hand: a second Refresh is reported too.
                 List<string> anUpdated = new List<string>();
-                aForm.Manager.DeviceDB.DeviceUpdated += (theSender, theDevice) => { lock (anUpdated) anUpdated.Add(theDevice.SerialNumber); };
+                aForm.Manager.DeviceDB.DeviceUpdated += (theSender, theDevice) =>
+                {
+                    lock (anUpdated) anUpdated.Add(theDevice.SerialNumber);
+                    throw new InvalidOperationException();
+                };
                 Click(aForm, "menuItemRefresh_Click");
                 WaitUntil(() => { lock (anUpdated) return anUpdated.Contains("00408C00A001") && anUpdated.Contains("00408C00A002"); });
+                Click(aForm, "menuItemRefresh_Click");
+                WaitUntil(() => { lock (anUpdated) return anUpdated.Count >= 4; });
             }
             finally
             {

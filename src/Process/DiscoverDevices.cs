@@ -98,16 +98,21 @@ namespace InstallationMonitor.Process {
             return;
           }
 
-          Device device = new Device();
-          device.IPAddress = e.IPAddress;
-          device.AutoIPAddress = e.AutoIPAddress;
-          device.SerialNumber = e.SerialNumber;
-          // An event without a port uses the configured default port.
-          device.Port = (e.Port != 0) ? e.Port : myManager.Configuration.DefaultPort;
+          // A failure ends this event only, so the worker goes on with the next.
+          try {
+            Device device = new Device();
+            device.IPAddress = e.IPAddress;
+            device.AutoIPAddress = e.AutoIPAddress;
+            device.SerialNumber = e.SerialNumber;
+            // An event without a port uses the configured default port.
+            device.Port = (e.Port != 0) ? e.Port : myManager.Configuration.DefaultPort;
 
-          // The database is written only when the update reports success.
-          if (myManager.UpdateDevice.Update(ref device, null)) {
-            myManager.DeviceDB.UpdateDevice(device);
+            // The database is written only when the update reports success.
+            if (myManager.UpdateDevice.Update(ref device, null)) {
+              myManager.DeviceDB.UpdateDevice(device);
+            }
+          }
+          catch (Exception) {
           }
         }
       }
