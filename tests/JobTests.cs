@@ -310,6 +310,36 @@ namespace InstallationMonitor.Tests
                 MenusEnabled,
                 theForm => ((CameraControl)Field(theForm, "cameraControl")).IsRunning);
             Assert.Empty(aMessages);
+
+            // Scaled to fit, a frame wider than a nearly square control fits its width, all of it shown.
+            using (CameraControl aVideo = new CameraControl())
+            using (System.Drawing.Bitmap aCanvas = new System.Drawing.Bitmap(300, 280))
+            using (System.Drawing.Bitmap aFrame = new System.Drawing.Bitmap(640, 480))
+            {
+                aVideo.Size = aCanvas.Size;
+                using (System.Drawing.Graphics aPainter = System.Drawing.Graphics.FromImage(aFrame))
+                {
+                    aPainter.Clear(System.Drawing.Color.Red);
+                }
+                ((System.Drawing.Graphics)Field(aVideo, "myGraphics")).Dispose();
+                typeof(CameraControl).GetField("myGraphics", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(aVideo, System.Drawing.Graphics.FromImage(aCanvas));
+                Call(aVideo, "PaintBitmap", aFrame);
+                Assert.Equal(System.Drawing.Color.Red.ToArgb(), aCanvas.GetPixel(0, 140).ToArgb());
+                Assert.Equal(System.Drawing.Color.Red.ToArgb(), aCanvas.GetPixel(299, 140).ToArgb());
+                Assert.NotEqual(System.Drawing.Color.Red.ToArgb(), aCanvas.GetPixel(150, 10).ToArgb());
+            }
+
+            // A colour set after construction is the one painted.
+            using (FocusIndicatorControl anIndicator = new FocusIndicatorControl())
+            using (System.Drawing.Bitmap aShot = new System.Drawing.Bitmap(anIndicator.Width, anIndicator.Height))
+            {
+                anIndicator.HighColor = System.Drawing.Color.Yellow;
+                anIndicator.CurrentAverageSize = 100;
+                anIndicator.CurrentAverageSize = 200;
+                anIndicator.DrawToBitmap(aShot, new System.Drawing.Rectangle(System.Drawing.Point.Empty, aShot.Size));
+                Assert.Equal(System.Drawing.Color.Yellow.ToArgb(), aShot.GetPixel(aShot.Width * 3 / 4, aShot.Height / 2).ToArgb());
+            }
         }
 
         [Fact]
@@ -409,6 +439,7 @@ namespace InstallationMonitor.Tests
         public void Job12_ApplicationSettingsAreSaved_AndABadPortIsRefused()
         {
             ServiceMgr aManager = NewManager();
+            aManager.Configuration.AllowMagnification = true;
             using (ApplicationSettingsForm aForm = new ApplicationSettingsForm())
             {
                 List<string> aMessages = Drive(() => aForm.ShowSettings(aManager.Configuration),
@@ -433,6 +464,7 @@ namespace InstallationMonitor.Tests
             Assert.True(aSaved.StartAsMonitor);
             Assert.False(aSaved.DefaultScaleToFit);
             Assert.Equal(8080, aSaved.DefaultPort);
+            Assert.True(aSaved.AllowMagnification);
         }
 
         [Fact]

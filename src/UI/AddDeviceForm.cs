@@ -94,9 +94,10 @@ namespace InstallationMonitor.UI
                 if (textBoxIPAddress.Text != "")
                 {
                     string[] anIpParts = textBoxIPAddress.Text.Split('.');
-                    // Text with fewer than three dot-separated parts is rejected without parsing.
-                    // A parse exception also leaves the address null.
-                    if (anIpParts.Length >= 3)
+                    // Text without four dot-separated parts is rejected without parsing, as the
+                    // parser would read a shorter form as another address. A parse exception also
+                    // leaves the address null.
+                    if (anIpParts.Length == 4)
                     {
                         anAddress = IPAddress.Parse(textBoxIPAddress.Text);
                     }

@@ -162,7 +162,10 @@ namespace InstallationMonitor.UI
 		{
 			try
 			{
-				Int32.Parse(textBoxDefaultPort.Text) ;
+				Int32 aPort = Int32.Parse(textBoxDefaultPort.Text) ;
+				// A number outside the TCP port range is refused as well.
+				if (aPort < 1 || aPort > 65535)
+					throw new OverflowException() ;
 			}
 			catch(Exception)
 			{
@@ -184,8 +187,7 @@ namespace InstallationMonitor.UI
 			{
 				theConfiguration.StartAsMonitor = comboBoxMonitorMode.SelectedIndex == 0 ;
 				theConfiguration.DefaultScaleToFit = comboBoxVideoScale.SelectedIndex == 0 ;
-				// Always stored as false when the settings are accepted.
-				theConfiguration.AllowMagnification = false ;
+				// AllowMagnification has no field here and keeps its stored value.
 				theConfiguration.DefaultPort = Int32.Parse(textBoxDefaultPort.Text) ;
 				// Nothing is saved when the dialog is cancelled.
 				theConfiguration.SaveSettings() ;

@@ -57,6 +57,11 @@ namespace InstallationMonitor.UI
             }
             if (disposing && (components != null))
                 components.Dispose();
+            if (disposing)
+            {
+                myBlackBrush.Dispose();
+                myWhiteBrush.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -266,14 +271,16 @@ namespace InstallationMonitor.UI
                     return;
                 }
                 // A frame handed to Invoke just before Dispose is painted after it, when the
-                // Graphics is gone.
-                if (myGraphics == null)
+                // Graphics is gone. Without a handle InvokeRequired is false on the timer thread
+                // too, and painting there would race with Dispose.
+                if (myGraphics == null || !IsHandleCreated)
                     return;
 
                 if (myClearAll)
                 {
                     SolidBrush aBrush = new SolidBrush(BackColor);
                     myGraphics.FillRectangle(aBrush, ClientRectangle);
+                    aBrush.Dispose();
                     myClearAll = false;
                 }
                 if (myScaleToFit)
@@ -281,12 +288,12 @@ namespace InstallationMonitor.UI
                     // Calculate the scale factor
                     double aScale = 1.0;
                     // The frame is scaled only if it exceeds the control or magnification is
-                    // allowed. A landscape frame in a portrait control fits the width; otherwise
-                    // the height is fitted. For example, a 640x480 frame in a 240x268 control uses
-                    // 240/640 = 0.375, giving 240x180 drawn at y = 134 - 90 = 44.
+                    // allowed. The side with the smaller ratio is fitted, so the whole frame shows.
+                    // For example, a 640x480 frame in a 240x268 control uses 240/640 = 0.375,
+                    // giving 240x180 drawn at y = 134 - 90 = 44.
                     if ((theImage.Width > Width || theImage.Height > Height) || myAllowMagnification)
                     {
-                        if (theImage.Width > theImage.Height && Width < Height)
+                        if ((double)Width / (double)theImage.Width < (double)Height / (double)theImage.Height)
                         {
                             aScale = (double)Width / (double)theImage.Width;
                         }

@@ -25,21 +25,22 @@ namespace InstallationMonitor.UI {
       ResetIndicator();
     }
 
+    // Each setter recolours the pen or brush that paints with the colour.
     public Color HighColor {
       get { return myHighColor; }
-      set { myHighColor = value; }
+      set { myHighColor = value; myHighBrush.Color = value; }
     }
     public Color LowColor {
       get { return myLowColor; }
-      set { myLowColor = value; }
+      set { myLowColor = value; myLowBrush.Color = value; }
     }
     public Color PeakColor {
       get { return myPeakColor; }
-      set { myPeakColor = value; }
+      set { myPeakColor = value; myPeakPen.Color = value; }
     }
     public Color BorderColor {
       get { return myBorderColor; }
-      set { myBorderColor = value; }
+      set { myBorderColor = value; myBorderPen.Color = value; }
     }
     /// <summary>
     /// Repaints only when the value changes. The first nonzero value becomes the baseline. Zero is
@@ -78,6 +79,13 @@ namespace InstallationMonitor.UI {
     protected override void Dispose(bool disposing) {
       if (disposing && components != null) {
         components.Dispose();
+      }
+      if (disposing) {
+        myBorderPen.Dispose();
+        myPeakPen.Dispose();
+        myHighBrush.Dispose();
+        myLowBrush.Dispose();
+        myBackBrush.Dispose();
       }
       base.Dispose(disposing);
     }
