@@ -116,7 +116,7 @@ namespace InstallationMonitor.Network {
       while (myIsRunning) {
         myRequestAnnouncePulse.WaitOne();
         if (myIsRunning) {
-          SendAnnouncementRequest(BonjourAnnoucementPackets);
+          SendAnnouncementRequest(BonjourAnnouncementPackets);
         }
       }
     }
@@ -166,9 +166,9 @@ namespace InstallationMonitor.Network {
 
     private bool SendAnnouncementRequest(int theCount) {
       try {
-        IPEndPoint enedPoint = new IPEndPoint(BonjourMulticastAddress, BonjourPort);
+        IPEndPoint endPoint = new IPEndPoint(BonjourMulticastAddress, BonjourPort);
         for (int count = 0; count < theCount; ++count) {
-          myUdpClient.Send(AnnounceRequestPacket, AnnounceRequestPacket.Length, enedPoint);
+          myUdpClient.Send(AnnounceRequestPacket, AnnounceRequestPacket.Length, endPoint);
           Thread.Sleep(1000);
         }
         return true;
@@ -313,7 +313,7 @@ namespace InstallationMonitor.Network {
 
     private static int BonjourPort = 5353;
     private static IPAddress BonjourMulticastAddress = IPAddress.Parse("224.0.0.251");
-    private const int BonjourAnnoucementPackets = 3;
+    private const int BonjourAnnouncementPackets = 3;
     private const string MACAddress = "macaddress=";
 
     volatile bool myIsRunning;

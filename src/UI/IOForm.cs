@@ -187,9 +187,9 @@ namespace InstallationMonitor.UI
         /// The rows must exist before ShowDialog raises Load, because the state handlers only fill
         /// rows already in the lists. ShowDialog blocks until the form closes.
         /// </summary>
-        internal void ShowIOForDevice(ServiceMgr theManage, Device theDevice)
+        internal void ShowIOForDevice(ServiceMgr theManager, Device theDevice)
         {
-            myManager = theManage;
+            myManager = theManager;
             myDevice = theDevice;
             PopulateInputList();
             PopulateOutputList();
@@ -361,9 +361,9 @@ namespace InstallationMonitor.UI
         private void UpdateOutputButtons()
         {
             // Requires exactly one selected row. Multi-selection disables both buttons.
-            bool aAnySelected = listViewOutput.SelectedIndices.Count == 1;
-            buttonActivate.Enabled = aAnySelected && !myOutputIsBusy;
-            buttonDeactivate.Enabled = aAnySelected && !myOutputIsBusy;
+            bool aOneSelected = listViewOutput.SelectedIndices.Count == 1;
+            buttonActivate.Enabled = aOneSelected && !myOutputIsBusy;
+            buttonDeactivate.Enabled = aOneSelected && !myOutputIsBusy;
         }
 
         private void IOForm_HelpRequested(object sender, HelpEventArgs hlpevent)

@@ -20,7 +20,7 @@ namespace InstallationMonitor.UI
         private Process.JobStarter.AsyncJobBoolResult myPTZJobResult;
         private Process.JobStarter.AsyncJobBoolResult myAutoIrisResult;
 
-        private delegate void AsyncStartVideoSteamResultDelegate(bool theSuccess);
+        private delegate void AsyncStartVideoStreamResultDelegate(bool theSuccess);
 		#endregion
 		#region Constructor / Dispose
 
@@ -218,7 +218,7 @@ namespace InstallationMonitor.UI
 
         /// <summary>
         /// Runs on a thread-pool thread. Menus stay disabled until the result comes back on the UI
-        /// thread through AsyncStartVideoSteamResult.
+        /// thread through AsyncStartVideoStreamResult.
         /// </summary>
         private void AsyncStartVideoStream(object theState)
         {
@@ -228,16 +228,16 @@ namespace InstallationMonitor.UI
                 cameraControl.Stop();
 
             bool success = cameraControl.Start();
-            AsyncStartVideoSteamResult(success);
+            AsyncStartVideoStreamResult(success);
         }
 
-        private void AsyncStartVideoSteamResult(bool theSuccess)
+        private void AsyncStartVideoStreamResult(bool theSuccess)
         {
             try
             {
                 if (InvokeRequired)
                 {
-                    Invoke(new AsyncStartVideoSteamResultDelegate(AsyncStartVideoSteamResult), new object[]{theSuccess});
+                    Invoke(new AsyncStartVideoStreamResultDelegate(AsyncStartVideoStreamResult), new object[]{theSuccess});
                     return;
                 }
                 EnableMenus(true);

@@ -245,7 +245,7 @@ namespace InstallationMonitor.UI
         {
             PopulateComboBox(comboBoxResolution, "Default", theSupportedResolutions);
             PopulateComboBox(comboBoxRotation, "Default", theSupportedRotations);
-            PopulateChannelsCombobox(theChannelCount);
+            PopulateChannelsComboBox(theChannelCount);
 
             comboBoxChannel.SelectedIndex = 0;
             comboBoxResolution.SelectedIndex = 0;
@@ -287,7 +287,7 @@ namespace InstallationMonitor.UI
             }
         }
 
-        private void PopulateChannelsCombobox(int theChannelCount)
+        private void PopulateChannelsComboBox(int theChannelCount)
         {
             comboBoxChannel.Items.Clear();
             comboBoxChannel.Items.Add("Default");
