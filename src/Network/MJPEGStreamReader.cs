@@ -488,14 +488,14 @@ namespace InstallationMonitor.Network
         public Bitmap GetCurrentFrame()
         {
             Bitmap currentFrame = null;
-            FrameBuffer theBuffer = GetNewBuffer();
+            FrameBuffer frameBuffer = GetNewBuffer();
             bool success = false;
 
-            if (theBuffer.Buffer != null)
+            if (frameBuffer.Buffer != null)
             {
                 try
                 {
-                    MemoryStream bufferStream = new MemoryStream(theBuffer.Buffer, 0, theBuffer.Size, false);
+                    MemoryStream bufferStream = new MemoryStream(frameBuffer.Buffer, 0, frameBuffer.Size, false);
                     // A bitmap may read its stream for as long as it lives, and the worker fills
                     // this buffer again, so the caller gets a copy with pixels of its own.
                     Bitmap decodedFrame = new Bitmap(bufferStream);
@@ -511,11 +511,11 @@ namespace InstallationMonitor.Network
             // Add the buffer back to the free listonce we are done...
             if (success)
             {
-                AddNewBuffer(theBuffer);
+                AddNewBuffer(frameBuffer);
             }
             else
             {
-                AddOldBuffer(theBuffer);
+                AddOldBuffer(frameBuffer);
             }
 
             return currentFrame;

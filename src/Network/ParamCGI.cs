@@ -38,13 +38,13 @@ namespace InstallationMonitor.Network
                 req.PreAuthenticate = true;
                 resp = req.GetResponse();
 
-                StreamReader myReader = new StreamReader(resp.GetResponseStream());
+                StreamReader reader = new StreamReader(resp.GetResponseStream());
 
                 theParameters = new Dictionary<string, string>();
 
                 while (true)
                 {
-                    String line = myReader.ReadLine();
+                    String line = reader.ReadLine();
                     if (line == null)
                         break; // EOF
 
@@ -63,7 +63,7 @@ namespace InstallationMonitor.Network
                     }
                 }
 
-                myReader.Close();
+                reader.Close();
 
                 resp.Close();
 
@@ -117,12 +117,12 @@ namespace InstallationMonitor.Network
                 req.PreAuthenticate = true;
                 resp = req.GetResponse();
 
-                StreamReader myReader = new StreamReader(resp.GetResponseStream());
+                StreamReader reader = new StreamReader(resp.GetResponseStream());
 
-                String readLine = myReader.ReadToEnd();
+                String readLine = reader.ReadToEnd();
                 theResult = readLine.IndexOf("error") == -1;
 
-                myReader.Close();
+                reader.Close();
 
                 resp.Close();
 

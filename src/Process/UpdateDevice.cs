@@ -31,14 +31,14 @@ namespace InstallationMonitor.Process
             if (address != null)
             {
                 Dictionary<String, String> parameters;
-                NetworkCredential myCredential = theCredential;
+                NetworkCredential credential = theCredential;
                 // A null credential means the stored login for this serial number is used.
-                if (myCredential == null)
+                if (credential == null)
                 {
-                    myCredential = myManager.CredentialsDB.GetAnyCredentials(theDevice.SerialNumber);
+                    credential = myManager.CredentialsDB.GetAnyCredentials(theDevice.SerialNumber);
                 }
                 DeviceStatus resp = myManager.ParamCGI.GetParameters(address, theDevice.Port,
-                    myCredential,
+                    credential,
                     "http://{0}:{1}/axis-cgi/admin/param.cgi?action=list" +
                     "&group=Brand.ProdShortName,Brand.ProdType,Brand.Brand,ImageSource.NbrOfSources,Properties.Image.Rotation,"+
                     "Properties.Image.Resolution,Properties.ImageSource.DCIris,Properties.System.SerialNumber,Network.UPnP.FriendlyName,"+

@@ -121,31 +121,31 @@ namespace InstallationMonitor.Settings
 		/// </summary>
 		public Boolean LoadSettings()
 		{
-			StreamReader myReader = null;
+			StreamReader reader = null;
 			try
 			{
-				myReader = new StreamReader(GetFileName());
+				reader = new StreamReader(GetFileName());
 
 				XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationXml));
-                ConfigurationXml mySetting = (ConfigurationXml)serializer.Deserialize(myReader);
+                ConfigurationXml setting = (ConfigurationXml)serializer.Deserialize(reader);
 
-				myReader.Close();
+				reader.Close();
 
-				Byte[] passwordBytes = Convert.FromBase64String(mySetting.Password);
-				Byte[] userNameBytes = Convert.FromBase64String(mySetting.UserName);
+				Byte[] passwordBytes = Convert.FromBase64String(setting.Password);
+				Byte[] userNameBytes = Convert.FromBase64String(setting.UserName);
 
-				Channel = mySetting.Channel;
-				Compression = mySetting.Compression;
-				DefaultPort = mySetting.DefaultPort;
-				FrameRate = mySetting.FrameRate;
+				Channel = setting.Channel;
+				Compression = setting.Compression;
+				DefaultPort = setting.DefaultPort;
+				FrameRate = setting.FrameRate;
 				// ASCII decoding turns any byte above 127 into '?'.
 				Password = Encoding.ASCII.GetString(passwordBytes, 0, passwordBytes.Length);
-				Resolution = mySetting.Resolution;
-				Rotation = mySetting.Rotation;
-				StartAsMonitor = mySetting.StartAsMonitor;
+				Resolution = setting.Resolution;
+				Rotation = setting.Rotation;
+				StartAsMonitor = setting.StartAsMonitor;
 				UserName = Encoding.ASCII.GetString(userNameBytes, 0, userNameBytes.Length);
-				DefaultScaleToFit = mySetting.DefaultScaleToFit;
-				AllowMagnification = mySetting.AllowMagnification;
+				DefaultScaleToFit = setting.DefaultScaleToFit;
+				AllowMagnification = setting.AllowMagnification;
 
 				return true;
 			}
@@ -155,8 +155,8 @@ namespace InstallationMonitor.Settings
 			finally
 			{
 				// A file that does not deserialize is closed too, so a later save can write it.
-				if (myReader != null)
-					myReader.Close();
+				if (reader != null)
+					reader.Close();
 			}
 
 			return false;
@@ -167,32 +167,32 @@ namespace InstallationMonitor.Settings
 		/// </summary>
 		public void SaveSettings()
 		{
-			StreamWriter myWriter = null;
+			StreamWriter writer = null;
 			try
 			{
-				myWriter = new StreamWriter(GetFileName());
+				writer = new StreamWriter(GetFileName());
 
 				XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationXml));
 
-                ConfigurationXml mySetting = new ConfigurationXml();
+                ConfigurationXml setting = new ConfigurationXml();
 
-				mySetting.Channel = Channel;
-                mySetting.Compression = Compression;
-                mySetting.DefaultPort = DefaultPort;
-                mySetting.FrameRate = FrameRate;
+				setting.Channel = Channel;
+                setting.Compression = Compression;
+                setting.DefaultPort = DefaultPort;
+                setting.FrameRate = FrameRate;
                 // ASCII encoding turns non-ASCII characters into '?', so such a password does not
                 // survive a save and reload.
-                mySetting.Password = Convert.ToBase64String(Encoding.ASCII.GetBytes(Password));
-                mySetting.Resolution = Resolution;
-                mySetting.Rotation = Rotation;
-                mySetting.StartAsMonitor = StartAsMonitor;
-                mySetting.UserName = Convert.ToBase64String(Encoding.ASCII.GetBytes(UserName));
-				mySetting.DefaultScaleToFit = DefaultScaleToFit;
-				mySetting.AllowMagnification = AllowMagnification;
+                setting.Password = Convert.ToBase64String(Encoding.ASCII.GetBytes(Password));
+                setting.Resolution = Resolution;
+                setting.Rotation = Rotation;
+                setting.StartAsMonitor = StartAsMonitor;
+                setting.UserName = Convert.ToBase64String(Encoding.ASCII.GetBytes(UserName));
+				setting.DefaultScaleToFit = DefaultScaleToFit;
+				setting.AllowMagnification = AllowMagnification;
 
-                serializer.Serialize(myWriter, mySetting);
+                serializer.Serialize(writer, setting);
 
-				myWriter.Close();
+				writer.Close();
 			}
 			catch (Exception)
 			{
@@ -200,8 +200,8 @@ namespace InstallationMonitor.Settings
 			finally
 			{
 				// A failed save releases the file as well.
-				if (myWriter != null)
-					myWriter.Close();
+				if (writer != null)
+					writer.Close();
 			}
 		}
     }

@@ -56,26 +56,26 @@ namespace InstallationMonitor.UI
                 theForm.MinimizeBox = theMinimizeBox;
                 theForm.MaximizeBox = theMaximizeBox;
 
-                int theLeft;
-                int theTop;
+                int aLeft;
+                int aTop;
 
-                theLeft = Screen.PrimaryScreen.WorkingArea.Width / 2 - theForm.Width / 2;
-                theTop = Screen.PrimaryScreen.WorkingArea.Height / 2 - theForm.Height / 2;
+                aLeft = Screen.PrimaryScreen.WorkingArea.Width / 2 - theForm.Width / 2;
+                aTop = Screen.PrimaryScreen.WorkingArea.Height / 2 - theForm.Height / 2;
 
                 // A form larger than the screen gives a negative centre offset, so it is clamped
                 // to zero, showing its top-left corner.
-                if (theForm.Width + theLeft > Screen.PrimaryScreen.WorkingArea.Width)
+                if (theForm.Width + aLeft > Screen.PrimaryScreen.WorkingArea.Width)
                 {
-                    theLeft = Math.Max(Screen.PrimaryScreen.WorkingArea.Width - theForm.Width, 0);
+                    aLeft = Math.Max(Screen.PrimaryScreen.WorkingArea.Width - theForm.Width, 0);
                 }
 
-                if (theForm.Height + theTop > Screen.PrimaryScreen.WorkingArea.Height)
+                if (theForm.Height + aTop > Screen.PrimaryScreen.WorkingArea.Height)
                 {
-                    theTop = Math.Max(Screen.PrimaryScreen.WorkingArea.Height - theForm.Height, 0);
+                    aTop = Math.Max(Screen.PrimaryScreen.WorkingArea.Height - theForm.Height, 0);
                 }
 
-                theForm.Top = theTop;
-                theForm.Left = theLeft;
+                theForm.Top = aTop;
+                theForm.Left = aLeft;
             }
         }
 
@@ -101,21 +101,21 @@ namespace InstallationMonitor.UI
             {
                 // Menu-bar height is estimated from the font size plus a fixed margin; a 9pt font
                 // gives 9 + 15 = 24 pixels of offset.
-                int theOffset = (int)(theForm.Font.Size + MENUBAR_MAGIC_NUMBER);
-                Dictionary<Control, AnchorStyles> theControlAnchors = new Dictionary<Control, AnchorStyles>();
+                int anOffset = (int)(theForm.Font.Size + MENUBAR_MAGIC_NUMBER);
+                Dictionary<Control, AnchorStyles> aControlAnchors = new Dictionary<Control, AnchorStyles>();
 
-                foreach (Control theControl in theForm.Controls)
+                foreach (Control aControl in theForm.Controls)
                 {
-                    theControlAnchors.Add(theControl, theControl.Anchor);
-                    theControl.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left);
+                    aControlAnchors.Add(aControl, aControl.Anchor);
+                    aControl.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left);
                 }
 
-                theForm.Height += theOffset;
+                theForm.Height += anOffset;
 
-                foreach (Control theControl in theForm.Controls)
+                foreach (Control aControl in theForm.Controls)
                 {
-                    theControl.Top += theOffset;
-                    theControl.Anchor = theControlAnchors[theControl];
+                    aControl.Top += anOffset;
+                    aControl.Anchor = aControlAnchors[aControl];
                 }
             }
         }
