@@ -93,11 +93,11 @@ namespace InstallationMonitor.UI
             myReader = new MJPEGStreamReader();
             myReader.StreamStateChanged += new StreamStateChangedHandler(MJPEGStreamReader_StreamStateChanged);
             myPainter = PaintBitmap;
-            // A period of -1 makes this one-shot. Each UpdateFrame re-arms it, so callbacks never
+            // An infinite period makes this one-shot. Each UpdateFrame re-arms it, so callbacks never
             // overlap. The first tick fires at once, before Start, but only once the field holds
             // the timer that UpdateFrame re-arms.
-            myFrameTimer = new System.Threading.Timer(UpdateFrame, null, -1, -1);
-            myFrameTimer.Change(0, -1);
+            myFrameTimer = new System.Threading.Timer(UpdateFrame, null, Timeout.Infinite, Timeout.Infinite);
+            myFrameTimer.Change(0, Timeout.Infinite);
             myScaleToFit = true;
             myAllowMagnification = false;
             myXPosition = null;
@@ -224,7 +224,7 @@ namespace InstallationMonitor.UI
                 myClearAll = true;
                 // FPS must be nonzero, or the division throws. For example, 10 FPS gives a 100 ms
                 // delay.
-                myFrameTimer.Change(1000 / myReader.FPS, -1);
+                myFrameTimer.Change(1000 / myReader.FPS, Timeout.Infinite);
                 return true;
             }
             return false;
@@ -250,7 +250,7 @@ namespace InstallationMonitor.UI
                     // Safe here because Invoke in PaintBitmap waits until painting has finished.
                     aImage.Dispose();
                 }
-                myFrameTimer.Change(1000 / myReader.FPS, -1);
+                myFrameTimer.Change(1000 / myReader.FPS, Timeout.Infinite);
             }
             catch (ObjectDisposedException)
             {
@@ -293,19 +293,19 @@ namespace InstallationMonitor.UI
                     // giving 240x180 drawn at y = 134 - 90 = 44.
                     if ((theImage.Width > Width || theImage.Height > Height) || myAllowMagnification)
                     {
-                        if ((double)Width / (double)theImage.Width < (double)Height / (double)theImage.Height)
+                        if ((double)Width / theImage.Width < (double)Height / theImage.Height)
                         {
-                            aScale = (double)Width / (double)theImage.Width;
+                            aScale = (double)Width / theImage.Width;
                         }
                         else
                         {
-                            aScale = (double)Height / (double)theImage.Height;
+                            aScale = (double)Height / theImage.Height;
                         }
                     }
                     
                     // Calc the actual size of the image we'll use
-                    int aWidth = (int)((double)theImage.Width * aScale);
-                    int aHeight = (int)((double)theImage.Height * aScale);
+                    int aWidth = (int)(theImage.Width * aScale);
+                    int aHeight = (int)(theImage.Height * aScale);
 
                     // Calc where we'll draw it
                     int aX = Width / 2 - aWidth / 2;

@@ -134,7 +134,7 @@ namespace InstallationMonitor.UI {
         // and a current value of 150, the change is 0.5 * 98 = 49 px of high colour. At 50 it is
         // 49 px of low colour.
         int halfWidth = (clientRect.Width / 2) - 1;
-        float percentageChange = (float)myCurrentAverageSize / (float)myInitialAverageSize - 1.0f;
+        float percentageChange = (float)myCurrentAverageSize / myInitialAverageSize - 1.0f;
         int change = (int)(halfWidth * percentageChange);
         if (change > 0) {
           // A value of twice the baseline or more fills the whole right half.
@@ -146,7 +146,7 @@ namespace InstallationMonitor.UI {
           e.Graphics.FillRectangle(myLowBrush, middleX + change, clientRect.Top + 1, -change, clientRect.Height - 2);
         }
 
-        percentageChange = (float)myPeakAverageSize / (float)myInitialAverageSize - 1.0f;
+        percentageChange = (float)myPeakAverageSize / myInitialAverageSize - 1.0f;
         // The peak is the largest value seen since the baseline was set, so with nonnegative
         // values it never falls below the baseline. Only the upper bound needs clamping.
         change = (int)(halfWidth * percentageChange);
