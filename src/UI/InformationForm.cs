@@ -95,8 +95,7 @@ namespace InstallationMonitor.UI {
       AddItem(Resources.InformationForm_OEMInfo, Process.PlatformInfo.GetOemInfo());
 
       // Adds one row per address the adapter reports. An empty list adds no rows.
-      System.Collections.Generic.List<string> ipAddresses = theManager.Adapter.GetNetworkAddresses();
-      foreach (string ipAddress in ipAddresses) {
+      foreach (string ipAddress in theManager.Adapter.GetNetworkAddresses()) {
         AddItem(Resources.InformationForm_IPAddress, ipAddress);
       }
 

@@ -227,8 +227,7 @@ namespace InstallationMonitor.UI
             if (cameraControl.IsRunning)
                 cameraControl.Stop();
 
-            bool success = cameraControl.Start();
-            AsyncStartVideoStreamResult(success);
+            AsyncStartVideoStreamResult(cameraControl.Start());
         }
 
         private void AsyncStartVideoStreamResult(bool theSuccess)
@@ -247,9 +246,9 @@ namespace InstallationMonitor.UI
                     MessageBox.Show(Properties.Resources.Monitor_VideoStream_Start_Failed,
                         Properties.Resources.MessageBox_Title_Monitor);
                 }
-                focusIndicatorControl.ResetIndicator();
                 // Reset the focus indicator after every start attempt, failed or not, so averages
                 // from an earlier stream never carry over into the new one.
+                focusIndicatorControl.ResetIndicator();
                 UpdateMenuState();
             }
             catch (ObjectDisposedException)
@@ -269,10 +268,9 @@ namespace InstallationMonitor.UI
 			// TCT-172576: If the camera control realizes its disconnected somewhere before
 			// we want to, and if we are starting as a monitor for one device, we need to close
 			// this monitor so we don't get stuck without being able to see all the devices.
-			bool startAsMonitor = myManager.Configuration.StartAsMonitor;
 			// Closes the monitor on a disconnect only when the program was started as a monitor
 			// for a single device. Otherwise the form stays open and shows the disconnected state.
-			if (theState == CameraState.Disconnected && startAsMonitor)
+			if (theState == CameraState.Disconnected && myManager.Configuration.StartAsMonitor)
 			{
 				DialogResult = DialogResult.OK;
 			}
