@@ -508,7 +508,7 @@ namespace InstallationMonitor.Network
                 { }
             }
 
-            // Add the buffer back to the free listonce we are done...
+            // Add the buffer back to the free list once we are done...
             if (success)
             {
                 AddNewBuffer(frameBuffer);

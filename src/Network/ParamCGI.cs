@@ -119,8 +119,8 @@ namespace InstallationMonitor.Network
 
                 StreamReader reader = new StreamReader(resp.GetResponseStream());
 
-                String readLine = reader.ReadToEnd();
-                theResult = readLine.IndexOf("error") == -1;
+                String reply = reader.ReadToEnd();
+                theResult = reply.IndexOf("error") == -1;
 
                 reader.Close();
 

@@ -34,14 +34,14 @@ namespace InstallationMonitor.Process
         private static String GetSystemInfoString(SystemParametersInfoActions iAction)
         {
             // Allocate a platform info string big enough to receive from SystemParametersInfo and initialize it.
-            StringBuilder Str = new StringBuilder(50);
+            StringBuilder buffer = new StringBuilder(50);
             // The buffer holds 50 characters; the call fails and null is returned when the string
             // does not fit or the call is not supported.
-            if (SystemParametersInfo4Strings((UInt32)iAction, (UInt32)Str.Capacity, Str, 0) == 0)
+            if (SystemParametersInfo4Strings((UInt32)iAction, (UInt32)buffer.Capacity, buffer, 0) == 0)
             {
                 return null;
             }
-            return Str.ToString();
+            return buffer.ToString();
         }
     
         public static String GetPlatformType()

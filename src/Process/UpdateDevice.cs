@@ -37,7 +37,7 @@ namespace InstallationMonitor.Process
                 {
                     credential = myManager.CredentialsDB.GetAnyCredentials(theDevice.SerialNumber);
                 }
-                DeviceStatus resp = myManager.ParamCGI.GetParameters(address, theDevice.Port,
+                DeviceStatus status = myManager.ParamCGI.GetParameters(address, theDevice.Port,
                     credential,
                     "http://{0}:{1}/axis-cgi/admin/param.cgi?action=list" +
                     "&group=Brand.ProdShortName,Brand.ProdType,Brand.Brand,ImageSource.NbrOfSources,Properties.Image.Rotation,"+
@@ -45,7 +45,7 @@ namespace InstallationMonitor.Process
                     "Output,Input,Properties.Firmware.Version,Properties.PTZ.PTZ,ImageSource.I0.DCIris.Enabled", 
                     out parameters);
 
-                if (resp == DeviceStatus.OK)
+                if (status == DeviceStatus.OK)
                 {
                     String value;
                     if (parameters.TryGetValue("root.Brand.Brand", out value))
@@ -181,7 +181,7 @@ namespace InstallationMonitor.Process
 
                 }
 
-                theDevice.DeviceStatus = resp;
+                theDevice.DeviceStatus = status;
                 return true;
             }
             return false;
