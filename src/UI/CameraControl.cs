@@ -293,14 +293,7 @@ namespace InstallationMonitor.UI
                     // giving 240x180 drawn at y = 134 - 90 = 44.
                     if ((theImage.Width > Width || theImage.Height > Height) || myAllowMagnification)
                     {
-                        if ((double)Width / theImage.Width < (double)Height / theImage.Height)
-                        {
-                            aScale = (double)Width / theImage.Width;
-                        }
-                        else
-                        {
-                            aScale = (double)Height / theImage.Height;
-                        }
+                        aScale = Math.Min((double)Width / theImage.Width, (double)Height / theImage.Height);
                     }
                     
                     // Calc the actual size of the image we'll use
