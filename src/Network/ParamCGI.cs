@@ -65,8 +65,6 @@ namespace InstallationMonitor.Network
 
                 reader.Close();
 
-                resp.Close();
-
                 return DeviceStatus.OK;
 
 
@@ -87,7 +85,7 @@ namespace InstallationMonitor.Network
             }
             finally
             {
-                // A reply left unread still holds one of the few connections to the camera.
+                // Closed on every path: a reply left open holds one of the few connections to the camera.
                 if (resp != null)
                     resp.Close();
             }
@@ -124,8 +122,6 @@ namespace InstallationMonitor.Network
 
                 reader.Close();
 
-                resp.Close();
-
                 return DeviceStatus.OK;
 
 
@@ -143,7 +139,7 @@ namespace InstallationMonitor.Network
             }
             finally
             {
-                // A reply left unread still holds one of the few connections to the camera.
+                // Closed on every path: a reply left open holds one of the few connections to the camera.
                 if (resp != null)
                     resp.Close();
             }

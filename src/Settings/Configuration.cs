@@ -129,8 +129,6 @@ namespace InstallationMonitor.Settings
 				XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationXml));
                 ConfigurationXml setting = (ConfigurationXml)serializer.Deserialize(reader);
 
-				reader.Close();
-
 				Byte[] passwordBytes = Convert.FromBase64String(setting.Password);
 				Byte[] userNameBytes = Convert.FromBase64String(setting.UserName);
 
@@ -154,7 +152,7 @@ namespace InstallationMonitor.Settings
 			}
 			finally
 			{
-				// A file that does not deserialize is closed too, so a later save can write it.
+				// Closed on every path, also when the file does not deserialize, so a later save can write it.
 				if (reader != null)
 					reader.Close();
 			}
@@ -191,15 +189,13 @@ namespace InstallationMonitor.Settings
 				setting.AllowMagnification = AllowMagnification;
 
                 serializer.Serialize(writer, setting);
-
-				writer.Close();
 			}
 			catch (Exception)
 			{
 			}
 			finally
 			{
-				// A failed save releases the file as well.
+				// Closed on every path, so a failed save releases the file as well.
 				if (writer != null)
 					writer.Close();
 			}
